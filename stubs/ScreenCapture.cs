@@ -3,6 +3,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Windows.Forms;
 
 namespace ScreenCapture
@@ -19,7 +20,10 @@ namespace ScreenCapture
                 {
                     Canvas.CopyFromScreen(Area.Location, Point.Empty, Area.Size);
                 }
-                Image.Save(filename, format.Guid == Guid.Empty ? ImageFormat.Png : format);
+                using (FileStream Output = File.Create(filename))
+                {
+                    Image.Save(Output, format.Guid == Guid.Empty ? ImageFormat.Png : format);
+                }
             }
         }
     }

@@ -192,7 +192,7 @@ namespace API
                 {
                     string[] Part = Line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                     if (Part.Length != 2 || Part[1].Length < 10) continue;
-                    string Key = Part[0].ToUpperInvariant() + " " + Part[1];
+                    string Key = List_File + " " + Part[0].ToUpperInvariant() + " " + Part[1];
                     if (!Known.ContainsKey(Key))
                     {
                         Device Made = Part[0].ToUpperInvariant() == "TSG" ? new Generator() : Part[0].ToUpperInvariant() == "TSA" ? (Device)new Analyzer() : Part[0].ToUpperInvariant() == "ATT" ? new Attenuator() : null;
