@@ -159,8 +159,7 @@ namespace TSG
                 case "F10": Set_Second_Function_Button_Tag(Parent_Panel, Para.Clock_Mode); Set_Second_Function_Button_Color(Parent_Panel, true); break;
                 case "F1":
                     Set_Button_Tags(Buttons, Para.Start_Freq, Para.Stop_Freq, Para.Step_Freq, Para.Scan_Points);
-                    bool Is_Sweep = Para.Working_Mode != 0 && Para.Working_Mode != 3;
-                    for (int Index = 1; Index <= 3; Index++) Buttons[Index].Enabled = Is_Sweep;
+                    Set_Frequency_Button_Status(Para.Working_Mode);
                     break;
                 case "F3":
                     Set_Button_Tags(Buttons, Para.Pulse_Period, Para.Pulse_Width, new Switch(Para.Pulse_Number.Num > 1, Switch_Para_Title[0]), Para.Pulse_Delay, Para.Pulse_Number);

@@ -74,10 +74,17 @@ namespace TSG
             return FilePath;
         }
 
-        /// <summary>The panel's first button takes the shipped demo file; the others choose a file in Folder. A cancel leaves File_Path empty.</summary>
+        /// <summary>
+        /// The panel's first button takes the shipped demo file; its other file button chooses a
+        /// file in Folder, and its value button none. A cancel leaves File_Path empty.
+        /// </summary>
         private void Open_File(object sender, string Folder, string Demo_File, ref string File_Path)
         {
             File_Path = "";
+            if (((Button)sender).Tag is Value)
+            {
+                return;
+            }
             if (((Button)sender).Name == "0")
             {
                 File_Path = Default_Path + Demo_File;

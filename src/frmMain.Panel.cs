@@ -50,6 +50,19 @@ namespace TSG
             {
                 Item.Tag = Item.Name == Index.ToString();
             }
+            if (Convert.ToString(Parent_Panel.Tag) == "F0")
+            {
+                Set_Frequency_Button_Status(Index);
+            }
+        }
+
+        /// <summary>Stop, step and points take part only in the working modes that sweep or hop (all but 0 and 3).</summary>
+        private void Set_Frequency_Button_Status(byte Working_Mode)
+        {
+            for (int Index = 1; Index <= 3; Index++)
+            {
+                btnSencond_Function_Button_F1[Index].Enabled = Working_Mode != 0 && Working_Mode != 3;
+            }
         }
 
         private void Set_Second_Function_Button_Color(Control Parent_Panel, bool Show_Choice)

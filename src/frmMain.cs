@@ -387,6 +387,8 @@ namespace TSG
                     }
                     else if (Return_Option_Byte(Sender_Button) == frmMain.SubIDOption.Amplitude && Convert.ToInt32(Sender_Button.Name) == (int)eSencond_Function_Button_Amplitude.Enable)
                     {
+                        ATTDongleArray.Var_Att_90dB_Value = (Value)Sender_Button.Tag;
+                        Show_Upload_Message(-1, Write_ATT_Value_To_Dongle(ATTDongleArray.Var_Att_90dB_Value));
                     }
                     else if (Convert.ToString(Sender_Button.Parent.Tag) == "S4")
                     {

@@ -39,6 +39,8 @@ namespace TSG.Tests
                     H.Set("Default_Path", H.Home);
                     H.Call("Create_Data_Folders");
                     H.Call("Read_Setting_Config_File");
+                    H.Form.StartPosition = FormStartPosition.Manual;
+                    H.Form.Location = System.Drawing.Point.Empty;
                     H.Form.Show();
                     H.Pump();
                     Body(H);
