@@ -320,9 +320,9 @@ namespace TSG
                         Pattern_Initialize();
                         // The chart and raw-data path point to the file for the chosen modulation
                         // under the default low-band modulation folder.
-                        Set_All_Chart(Default_Path + @"\Triarchy Tech\TSG Signal Generator\IQ Modulation\Low Band Modulation\" + FileName);
+                        Set_All_Chart(Default_Path + @"\Zenverix Tech\TSG Signal Generator\IQ Modulation\Low Band Modulation\" + FileName);
                         IQPattern_Path = "";
-                        IQRawData_Path = Default_Path + @"\Triarchy Tech\TSG Signal Generator\IQ Modulation\Low Band Modulation\" + FileName;
+                        IQRawData_Path = Default_Path + @"\Zenverix Tech\TSG Signal Generator\IQ Modulation\Low Band Modulation\" + FileName;
 
                         Update_Mode_Infomation_Panel(cboTSG_SN.SelectedIndex);
                         rbtFunction[2].PerformClick();

@@ -60,9 +60,10 @@ namespace TSG
             int Index = Array.IndexOf(Value_Para_Title, Title);
             switch ((Value_Parameter)Index)
             {
-                case Value_Parameter.Frequency: case Value_Parameter.Stop_Freq: case Value_Parameter.Wave_Freq: case Value_Parameter.Freq_Cal:
+                case Value_Parameter.Frequency: case Value_Parameter.Stop_Freq: case Value_Parameter.Freq_Cal:
                     Min = Frequency_Min_Value; Max = Frequency_Max_Value; break;
                 case Value_Parameter.Step_Freq: Min = 1; Max = 1000000000; break;
+                case Value_Parameter.Wave_Freq: Min = 1000; Max = Low_Band_Sample_Rate / 2; break;
                 case Value_Parameter.Points: Min = 1; Max = Frequency_Cal_Max_Value; break;
                 case Value_Parameter.Period:
                     byte Mode = Get_Second_Function_Button_Selected_Index(pnlFunction_Button[0]);
