@@ -73,6 +73,7 @@ namespace TSG
                     // Re-tags the button with the dongle's LowBand switch so its display follows
                     // the toggled status.
                     btnSencond_Function_Button_F9[0].Tag = DongleArray[cboTSG_SN.SelectedIndex].LowBand;
+                    btnSencond_Function_Button_F9[0].Text = Return_Button_Text(btnSencond_Function_Button_F9[0].Tag);
 
                     Subit_Data = (Byte)(Setting_Command_Index.LOW_BAND);
                     // Sends only the LOW_BAND configuration index. Progress -1 reports a single
@@ -330,6 +331,7 @@ namespace TSG
                         //===============================================================
                         DongleArray[cboTSG_SN.SelectedIndex].LowBand.Status = false;
                         btnSencond_Function_Button_F9[0].Tag = DongleArray[cboTSG_SN.SelectedIndex].LowBand;
+                        btnSencond_Function_Button_F9[0].Text = Return_Button_Text(btnSencond_Function_Button_F9[0].Tag);
                         Byte Subit_Data = 1;
                         Make_Command(ref TX_Buffer, Convert.ToByte(ID.Set_Configuration_To_Dongle), Return_SubID(Subit_Data));
                         Comm_Result = Processing_Config_Command(cboTSG_SN.SelectedIndex, TX_Buffer, false);
@@ -547,7 +549,7 @@ namespace TSG
                     {
                         // Calibration files are looked up in a folder named after the selected
                         // generator's serial number.
-                        OpenFileDialog Open_Cal_File = OpenFileDialog_Initial(Default_Path + @"\Triarchy Tech\TSG Signal Generator\Calibration\" + cboTSG_SN.Text, "Data File|*.dat");
+                        OpenFileDialog Open_Cal_File = OpenFileDialog_Initial(Default_Path + @"\Zenverix Tech\TSG Signal Generator\Calibration\" + cboTSG_SN.Text, "Data File|*.dat");
 
                         if (Open_Cal_File.ShowDialog() == DialogResult.OK)
                         {

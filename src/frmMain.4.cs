@@ -106,7 +106,7 @@ namespace TSG
                         DirectoryInfo FolderInfo = new DirectoryInfo(FolderPath.FileName);
                         FolderInfo.Create();
 
-                        string strOfflineName = FolderPath.FileName.Substring(FolderPath.FileName.LastIndexOf("\\") + 1);
+                        string strOfflineName = FolderPath.FileName.Substring(FolderPath.FileName.Replace('/', '\\').LastIndexOf("\\") + 1);
 
                         #region Hopping Mode
 
@@ -979,7 +979,7 @@ namespace TSG
             if (FolderPath.ShowDialog() == DialogResult.OK)
             {
                 DefaultFolderPath = FolderPath.SelectedPath;
-                return FolderPath.SelectedPath;
+                return FolderPath.SelectedPath.Replace('/', '\\');
             }
             else
             {
@@ -998,7 +998,7 @@ namespace TSG
             {
                 if (Find_Files.Name.Contains(_ConfigFileSuffixName))
                 {
-                    return Find_Files.FullName;
+                    return Find_Files.FullName.Replace('/', '\\');
                 }
             }
 

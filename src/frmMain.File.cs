@@ -93,7 +93,7 @@ namespace TSG
             OpenFileDialog Open_Dialog = OpenFileDialog_Initial(Default_Path + Folder, "Text File|*.txt");
             if (Open_Dialog.ShowDialog() == DialogResult.OK)
             {
-                File_Path = Open_Dialog.FileName;
+                File_Path = Open_Dialog.FileName.Replace('/', '\\');
             }
         }
 

@@ -111,6 +111,7 @@ namespace TSG
                         if (cboTSG_SN.SelectedIndex != -1)
                         {
                             ((Button)sender).Text = Invert_Switch_Button_Text(((Button)sender).Text);
+                            DongleArray[cboTSG_SN.SelectedIndex].System_Switch.Status = Return_Switch_Button_Byte(((Button)sender).Text, 0) == 1;
                             byte Option_Byte = Convert.ToByte(Return_Option_Byte(sender));
                             Make_Command(ref TX_Buffer, Convert.ToByte(ID.Set_Configuration_To_Dongle), Return_SubID(Option_Byte));
                             bool Is_Success = Processing_Config_Command(cboTSG_SN.SelectedIndex, TX_Buffer, false);

@@ -128,6 +128,29 @@ namespace TSG.Tests
             Pump();
         }
 
+        /// <summary>
+        /// Answers the dialogs that open next, in order: a file dialog gets the path typed in and
+        /// is opened or saved, a folder dialog or a message box is confirmed (its path is unused).
+        /// </summary>
+        public void Answer_Dialogs(params string[] Paths)
+        {
+            Queue<string> Left = new Queue<string>(Paths);
+            HashSet<Form> Answered = new HashSet<Form>();
+            System.Windows.Forms.Timer Answer = new System.Windows.Forms.Timer { Interval = 100 };
+            Answer.Tick += (s, e) =>
+            {
+                Form Dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && !Answered.Contains(f));
+                if (Dialog == null) return;
+                Answered.Add(Dialog);
+                string File_Path = Left.Dequeue();
+                if (Left.Count == 0) Answer.Stop();
+                ComboBox Name_Box = Dialog.Controls.OfType<ComboBox>().FirstOrDefault(c => c.Text == "");
+                if (Name_Box != null) Name_Box.Text = File_Path;
+                Dialog.Controls.OfType<Button>().First(b => new[] { "Open", "Save", "OK" }.Contains(b.Text.Replace("&", ""))).PerformClick();
+            };
+            Answer.Start();
+        }
+
         public string Message { get { return Control<Label>("lblMessage").Text; } }
 
         public const string Generator = "TSG SG62800001\n";

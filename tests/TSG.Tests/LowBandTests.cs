@@ -30,16 +30,7 @@ namespace TSG.Tests
         {
             string File_Path = Path.Combine(Folder(h), "Raw.txt");
             File.WriteAllLines(File_Path, Data.Select(s => (s >> 16) + "," + (s & 0xFFFF)));
-            Timer Answer = new Timer { Interval = 100 };
-            Answer.Tick += (s, e) =>
-            {
-                Form Dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != h.Form);
-                if (Dialog == null) return;
-                Answer.Stop();
-                Dialog.Controls.OfType<ComboBox>().First(c => c.Text == "").Text = File_Path;
-                Dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
-            };
-            Answer.Start();
+            h.Answer_Dialogs(File_Path);
             h.Buttons(F9_Name)[Index].PerformClick();
             return File_Path;
         }
