@@ -88,7 +88,7 @@ namespace TSG
             if (Tag is Value)
             {
                 Value Item = (Value)Tag;
-                return Item.Title + NL + Return_Legal_Double_Number(Item.Title, Item.Num, Item.Unit) + " " + Item.Unit;
+                return Item.Title + NL + Return_Legal_Double_Number(Item.Title, Item.Num, Item.Unit).ToString("0.#########") + " " + Item.Unit;
             }
             if (Tag is Switch)
             {
