@@ -127,12 +127,16 @@ namespace TSG
             }
         }
 
-        /// <summary>The output level of generator Index: its calibrated level, less the amplitude setting and the 30 dB attenuator.</summary>
-        private void Update_Amp_Value_Label(int Index)
+        /// <summary>The level in dBm generator Index puts out at an amplitude setting: its calibrated level, less the amplitude and the 30 dB attenuator.</summary>
+        private long Return_Output_Level(int Index, ulong Amplitude)
         {
             Dongle_Para Para = DongleArray[Index];
-            long Level = (long)Para.AMP_Cal.Num - (long)((Value)btnSencond_Function_Button_F4[0].Tag).Num - (Para.Fix_Att_30dB_Switch.Status ? 30 : 0);
-            lblAmplitude.Text = "Level " + Level + " dBm";
+            return (long)Para.AMP_Cal.Num - (long)Amplitude - (Para.Fix_Att_30dB_Switch.Status ? 30 : 0);
+        }
+
+        private void Update_Amp_Value_Label(int Index)
+        {
+            lblAmplitude.Text = "Level " + Return_Output_Level(Index, ((Value)btnSencond_Function_Button_F4[0].Tag).Num) + " dBm";
         }
 
         /// <summary>Shows the mode, frequencies, times and level that generator Index was given.</summary>

@@ -88,13 +88,6 @@ namespace TSG
             return Is_Read;
         }
 
-        /// <summary>The level in dBm the generator puts out at the measurement's amplitude, as Update_Amp_Value_Label reckons it.</summary>
-        private long Return_Measurement_Output_Level()
-        {
-            Dongle_Para Para = DongleArray[cboTSG_SN.SelectedIndex];
-            return (long)Para.AMP_Cal.Num - (long)MeasurementPara.Amplitude.Num - (Para.Fix_Att_30dB_Switch.Status ? 30 : 0);
-        }
-
         /// <summary>
         /// The result of a reading in the chosen mode. Loss taken off: the cable to the analyzer
         /// lost MeasurementPara.Loss dB, so that loss is added back to the reading. Mode 0 (Level)
@@ -105,7 +98,7 @@ namespace TSG
         /// </summary>
         private double Return_Measurement_Result(double Reading)
         {
-            long Output = Return_Measurement_Output_Level();
+            long Output = Return_Output_Level(cboTSG_SN.SelectedIndex, MeasurementPara.Amplitude.Num);
             if (MeasurementPara.Mode == 2)
             {
                 return Output - Reading;
@@ -123,7 +116,7 @@ namespace TSG
             tchSAChart.Header.Text.Add(Measurement_Mode_Name[MeasurementPara.Mode] + (MeasurementPara.Mode == 0 ? " (dBm)" : " (dB)"));
             tchSAChart.Series(0).Clear();
             tchSAChart.Series(1).Clear();
-            double Reference = Return_Measurement_Result(Return_Measurement_Output_Level() - (double)MeasurementPara.Loss.Num);
+            double Reference = Return_Measurement_Result(Return_Output_Level(cboTSG_SN.SelectedIndex, MeasurementPara.Amplitude.Num) - (double)MeasurementPara.Loss.Num);
             tchSAChart.Series(1).AddXY(MeasurementPara.Start_Freq.Num / 1e6, Reference);
             tchSAChart.Series(1).AddXY(MeasurementPara.Stop_Freq.Num / 1e6, Reference);
             Value Step = new Value((ulong)Math.Abs((long)Return_Measurement_Frequency(1) - (long)Return_Measurement_Frequency(0)), "MHz", Value_Para_Title[(int)Value_Parameter.Step_Freq]);

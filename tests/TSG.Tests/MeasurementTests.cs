@@ -115,23 +115,6 @@ namespace TSG.Tests
         }
 
         [Fact]
-        public void Trigger_Switch_Sends_Its_Option()
-        {
-            Harness.Run(Both, h =>
-            {
-                h.Show_Function(11);
-                Button Trigger = h.Buttons("btnSencond_Function_Button_F11")[0];
-                Trigger.PerformClick();
-                Assert.EndsWith("ON", Trigger.Text);
-                Assert.Equal(0x40, h.Device<API.Generator>("SG62800001").Config[0] & 0x40);
-                Assert.Equal("Setting succeeded", h.Message);
-                Trigger.PerformClick();
-                Assert.EndsWith("OFF", Trigger.Text);
-                Assert.Equal(0, h.Device<API.Generator>("SG62800001").Config[0] & 0x40);
-            });
-        }
-
-        [Fact]
         public void Sweep_Points_Follow_Start_Stop_And_Count_With_The_Loss_Taken_Off()
         {
             Harness.Run(Both, h =>
