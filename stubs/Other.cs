@@ -23,9 +23,8 @@ namespace Tools
                 }
                 string Key = null;
                 if (bVk >= 48 && bVk <= 57) Key = ((char)bVk).ToString();
-                else if (bVk >= 96 && bVk <= 105) Key = ((char)(bVk - 48)).ToString();
-                else if (bVk == 110 || bVk == 190) Key = ".";
-                else if (bVk == 109 || bVk == 189) Key = "-";
+                else if (bVk == 190) Key = ".";
+                else if (bVk == 189) Key = "-";
                 int Start = Box.SelectionStart;
                 if (bVk == 8)
                 {
