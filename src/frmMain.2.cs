@@ -619,10 +619,10 @@ namespace TSG
                         returnData = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                         if (returnData == false)
                         {
-                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket) * 100, returnData);
+                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                             break;
                         }
-                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket) * 100, returnData);
+                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                     }
                     if (returnData == true)
                     {
@@ -658,10 +658,10 @@ namespace TSG
                         returnData = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                         if (returnData == false)
                         {
-                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket) * 100, returnData);
+                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                             break;
                         }
-                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket) * 100, returnData);
+                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                     }
                     if (returnData == true)
                     {
@@ -700,10 +700,10 @@ namespace TSG
                         returnData = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                         if (returnData == false)
                         {
-                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket) * 100, returnData);
+                            Show_Upload_Message(Convert.ToDouble(CurPacket) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                             break;
                         }
-                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket) * 100, returnData);
+                        Show_Upload_Message(Convert.ToDouble(CurPacket + 1) / Convert.ToDouble(allPacket + 1) * 100, returnData);
                     }
                     if (returnData == true)
                     {

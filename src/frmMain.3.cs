@@ -57,11 +57,13 @@ namespace TSG
                         // and the amplitude (0). Amplitude is then limited to the calibration
                         // maximum.
                         Set_Second_Function_Button_Tag(btnSencond_Function_Button_F5[0].Parent, 1);
+                        Set_Second_Function_Button_Color(btnSencond_Function_Button_F5[0].Parent, true);
                         DongleArray[cboTSG_SN.SelectedIndex].IQ_Step_Count.Num = 36;
                         Set_All_IQ_Step_Time_Button(DongleArray[cboTSG_SN.SelectedIndex].IQ_Step_Count);
                         Amp_Max_Value = Amp_Cal_Max_Value;
                         DongleArray[cboTSG_SN.SelectedIndex].Amplitude.Num = 0;
                         ((Value)btnSencond_Function_Button_F4[0].Tag).Num = DongleArray[cboTSG_SN.SelectedIndex].Amplitude.Num;
+                        btnSencond_Function_Button_F4[0].Text = Return_Button_Text(btnSencond_Function_Button_F4[0].Tag);
                     }
                     else
                     {
@@ -88,7 +90,7 @@ namespace TSG
                     OpenFileDialog SetMode = OpenFileDialog_Initial(Default_Path + Low_Band_Mod_Path, "Text File|*.txt");
                     if (SetMode.ShowDialog() == DialogResult.OK)
                     {
-                        SetModeFile = SetMode.FileName;
+                        SetModeFile = SetMode.FileName.Replace('/', '\\');
                     }
                     else
                     {
@@ -105,9 +107,8 @@ namespace TSG
                             Comm_Result = false;
                             UInt16 IQ_Max_Sequence = Return_Max_Sequence(IQ_TX);
 
-                            // The loop is inclusive, so Max_Sequence + 1 packets are sent.
-                            // Example: with a maximum of 9, packets 0 to 9 go out and progress
-                            // reaches 10/9, about 111%.
+                            // The loop is inclusive, so Max_Sequence + 1 packets are sent and
+                            // progress divides by that count.
                             for (UInt16 i = 0; i <= IQ_Max_Sequence; i++)
                             {
                                 // The sub-ID is OR-ed with 0x8000, setting its top bit on every IQ
@@ -120,12 +121,12 @@ namespace TSG
                                     // On failure the percentage counts only packets already
                                     // acknowledged, and the upload stops at the first failed
                                     // packet.
-                                    Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                                    Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                                     break;
                                 }
                                 else
                                 {
-                                    Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                                    Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                                 }
                             }
                             // The charts and paths are updated only when every packet succeeded,
@@ -156,7 +157,7 @@ namespace TSG
                     OpenFileDialog SetMode = OpenFileDialog_Initial(Default_Path + Low_Band_Mod_Path, "Text File|*.txt");
                     if (SetMode.ShowDialog() == DialogResult.OK)
                     {
-                        SetModeFile = SetMode.FileName;
+                        SetModeFile = SetMode.FileName.Replace('/', '\\');
                     }
                     else
                     {
@@ -181,12 +182,12 @@ namespace TSG
 
                                 if (!Comm_Result)
                                 {
-                                    Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                                    Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                                     break;
                                 }
                                 else
                                 {
-                                    Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                                    Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                                 }
                             }
                             if (Comm_Result)
@@ -306,12 +307,12 @@ namespace TSG
 
                         if (!Comm_Result)
                         {
-                            Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                            Show_Upload_Message(Convert.ToDouble(i) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                             break;
                         }
                         else
                         {
-                            Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence) * 100, Comm_Result);
+                            Show_Upload_Message(Convert.ToDouble(i + 1) / Convert.ToDouble(IQ_Max_Sequence + 1) * 100, Comm_Result);
                         }
                     }
                     if (Comm_Result)

@@ -216,9 +216,9 @@ namespace TSG
                         #region Initial
 
                         DirectoryInfo Folder_Info = new DirectoryInfo(Folder_Path);
-                        // Each subfolder is one step of the offline sequence; subfolder order sets
-                        // the step index used for the hopping, I/Q and mode passes below.
-                        DirectoryInfo[] subDirectory = Folder_Info.GetDirectories();
+                        // Each subfolder is one step of the offline sequence; subfolder name order
+                        // sets the step index used for the hopping, I/Q and mode passes below.
+                        DirectoryInfo[] subDirectory = Folder_Info.GetDirectories().OrderBy(d => d.Name, StringComparer.Ordinal).ToArray();
 
                         #endregion // Initial
 
@@ -374,18 +374,17 @@ namespace TSG
                         bool Progress_Check = false;
                         UInt16 i_Max_Sequence = Return_Max_Sequence(IQ_TX);
                         // Sequence indices run from 0 to the maximum inclusive; progress divides
-                        // by the maximum, so with a maximum of 0 the ratio is a division by zero
-                        // and yields Infinity or NaN.
+                        // by the number of packets, the maximum + 1.
                         for (UInt16 i_Index = 0; i_Index <= i_Max_Sequence; i_Index++)
                         {
                             Make_Command(ref TX_Buffer, Convert.ToByte(ID.Set_IQ_To_Dongle), Convert.ToUInt16(Return_SubID(i_Index) | 0x8000));
                             Progress_Check = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                             if (!Progress_Check)
                             {
-                                Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(i_Max_Sequence)) * 100, Progress_Check);
+                                Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(i_Max_Sequence + 1)) * 100, Progress_Check);
                                 break;
                             }
-                            Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(i_Max_Sequence)) * 100, Progress_Check);
+                            Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(i_Max_Sequence + 1)) * 100, Progress_Check);
                         }
 
                         #endregion // Load Merge IQ and Send to divece
@@ -505,10 +504,10 @@ namespace TSG
                                 Progress_Check = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                                 if (!Progress_Check)
                                 {
-                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Offline_Data.Count)) * 100, Progress_Check);
+                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Offline_Data.Count + 1)) * 100, Progress_Check);
                                     break;
                                 }
-                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Offline_Data.Count)) * 100, Progress_Check);
+                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Offline_Data.Count + 1)) * 100, Progress_Check);
                             }
                         }
 
@@ -633,10 +632,10 @@ namespace TSG
                                 Check = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                                 if (!Check)
                                 {
-                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Max_Sequence)) * 100, Check);
+                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Max_Sequence + 1)) * 100, Check);
                                     break;
                                 }
-                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Max_Sequence)) * 100, Check);
+                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Max_Sequence + 1)) * 100, Check);
                             }
                             if (Check)
                             {
@@ -675,10 +674,10 @@ namespace TSG
                                 Check = Processing_Array_Command(cboTSG_SN.SelectedIndex, TX_Buffer);
                                 if (!Check)
                                 {
-                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Max_Sequence)) * 100, Check);
+                                    Show_Upload_Message((Convert.ToDouble(i_Index) / Convert.ToDouble(Max_Sequence + 1)) * 100, Check);
                                     break;
                                 }
-                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Max_Sequence)) * 100, Check);
+                                Show_Upload_Message((Convert.ToDouble(i_Index + 1) / Convert.ToDouble(Max_Sequence + 1)) * 100, Check);
                             }
                             if (Check)
                             {

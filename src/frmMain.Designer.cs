@@ -230,7 +230,7 @@ namespace TSG
             Add(pnlPassword, new Button(), 190, 85, 90, 32, "Close").Click += (s, e) => pnlPassword.Visible = false;
 
             tmrDevice = new Timer { Interval = 1000 };
-            tmrDevice.Tick += (s, e) => Scan_Devices();
+            tmrDevice.Tick += (s, e) => Scan_Devices(false);
             FormClosing += (s, e) => { tmrDevice.Enabled = false; tmrShow.Enabled = false; };
         }
     }

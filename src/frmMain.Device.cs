@@ -23,27 +23,27 @@ namespace TSG
             // Selecting a device clicks buttons, which only works once the form is shown.
             Shown += (s, e) =>
             {
-                Scan_Devices();
+                Scan_Devices(true);
                 tmrDevice.Enabled = true;
             };
         }
 
         /// <summary>
         /// Enumerates the devices and, for each kind whose set changed, rebuilds its list (and the
-        /// generators' settings records, kept by serial) and its combo box.
+        /// generators' settings records, kept by serial) and its combo box; the first scan rebuilds all three.
         /// </summary>
-        private void Scan_Devices()
+        private void Scan_Devices(bool Rebuild_All)
         {
-            if (Update_Dongle_List(TSGDongle, "TSG"))
+            if (Update_Dongle_List(TSGDongle, "TSG") || Rebuild_All)
             {
                 DongleArray = TSGDongle.Select(d => DongleArray.FirstOrDefault(p => p.Serial_Number == d.Serial_Number) ?? new Dongle_Para { Serial_Number = d.Serial_Number }).ToList();
                 Remake_TSG_SN_ComboBox();
             }
-            if (Update_Dongle_List(TSADongle, "TSA"))
+            if (Update_Dongle_List(TSADongle, "TSA") || Rebuild_All)
             {
                 Remake_TSA_SN_ComboBox();
             }
-            if (Update_Dongle_List(ATTDongle, "ATT"))
+            if (Update_Dongle_List(ATTDongle, "ATT") || Rebuild_All)
             {
                 Remake_ATT_SN_ComboBox();
             }
@@ -315,6 +315,10 @@ namespace TSG
             {
                 Write_Configuration_To_Panel(Index, Answer);
             }
+            else if (Buffer[(int)enum_Header.ID] == (byte)ID.Set_Configuration_To_Dongle && !MeasureSwitch.Status)
+            {
+                Update_Mode_Infomation_Panel(Index);
+            }
             return true;
         }
 
@@ -352,7 +356,7 @@ namespace TSG
             Para.Pulse_Number.Num = Answer[Data + 28];
             Para.Amplitude.Num = (ulong)Math.Max((short)Return_Buffer_Number(Answer, Data + 29, 2), (short)0);
             Para.IQ_Step_Count.Num = Return_Buffer_Number(Answer, Data + 31, 4) + 1;
-            foreach (Panel Function_Panel in pnlFunction_Button)
+            foreach (Panel Function_Panel in pnlFunction_Button.Concat(pnlSecondFunction_Button))
             {
                 Write_Para_To_Panel(Para, Function_Panel);
             }

@@ -283,6 +283,7 @@ namespace TSG
                                 {
                                     DongleArray[cboTSG_SN.SelectedIndex].Amplitude.Num = 40;
                                     ((Value)btnSencond_Function_Button_F4[0].Tag).Num = DongleArray[cboTSG_SN.SelectedIndex].Amplitude.Num;
+                                    btnSencond_Function_Button_F4[0].Text = Return_Button_Text(btnSencond_Function_Button_F4[0].Tag);
                                     Need_Send_ATT90dB_Switch_Command = true;
                                 }
                             }
@@ -335,12 +336,12 @@ namespace TSG
                                     // paths below are left untouched.
                                     if (result == false)
                                     {
-                                        Show_Upload_Message(Convert.ToDouble(SequenceIndex) / Convert.ToDouble(EndSequence) * 100, result);
+                                        Show_Upload_Message(Convert.ToDouble(SequenceIndex) / Convert.ToDouble(EndSequence + 1) * 100, result);
                                         break;
                                     }
                                     else
                                     {
-                                        Show_Upload_Message(Convert.ToDouble(SequenceIndex + 1) / Convert.ToDouble(EndSequence) * 100, result);
+                                        Show_Upload_Message(Convert.ToDouble(SequenceIndex + 1) / Convert.ToDouble(EndSequence + 1) * 100, result);
                                     }
                                 }
                                 // Charts, paths and mode are switched to the low-band raw data
@@ -514,6 +515,13 @@ namespace TSG
                     isSerialNumberFound = true;
                 }
             }
+            // When the previously selected unit is gone, its settings are saved as the last-used
+            // setting before they could be lost.
+            if (Serial_Number != "" && isSerialNumberFound == false)
+            {
+                string Setting_File_Path = Default_Path + Setting_PresetPath[(int)eSetting.LastUsedSetting];
+                Save_Setting_File(Setting_File_Path, Serial_Number);
+            }
             if (cboTSG_SN.Items.Count != 0)
             {
                 if (isSerialNumberFound == true)
@@ -537,13 +545,6 @@ namespace TSG
                 lblDevice[0].Text = "-";
                 lblLink_Status[0].Text = "-";
                 PreSelectedIndex = -1;
-            }
-            // When the previously selected unit is gone, its settings are saved as the last-used
-            // setting before they could be lost.
-            if (Serial_Number != "" && isSerialNumberFound == false)
-            {
-                string Setting_File_Path = Default_Path + Setting_PresetPath[(int)eSetting.LastUsedSetting];
-                Save_Setting_File(Setting_File_Path, Serial_Number);
             }
         }
 

@@ -50,14 +50,17 @@ namespace TSG.Tests
                 h.Show_Function(1);
                 h.Enter(h.Buttons("btnSencond_Function_Button_F1")[0], "3.5", 3);
                 Assert.Equal(3500000000UL, h.Device<Generator>(Serial).Frequency);
+                Assert.Equal("Frequency 3.5 GHz", h.Control<Label>("lblStart_Freq").Text);
                 h.Show_Function(4);
                 h.Enter(h.Buttons("btnSencond_Function_Button_F4")[0], "20", 0);
                 Assert.Equal(20, h.Device<Generator>(Serial).Amplitude);
+                Assert.Equal("Level -20 dBm", h.Control<Label>("lblAmplitude").Text);
                 h.Show_Function(1);
                 h.Enter(h.Buttons("btnSencond_Function_Button_F1")[0], "4.5", 3);
                 Assert.Equal(4500000000UL, h.Device<Generator>(Serial).Frequency);
                 Assert.Equal(40, h.Device<Generator>(Serial).Amplitude);
                 Assert.Equal(40UL, Tag(h.Buttons("btnSencond_Function_Button_F4")[0]).Num);
+                Assert.Equal("Amplitude" + NL + "40 dB", h.Buttons("btnSencond_Function_Button_F4")[0].Text);
             });
         }
 

@@ -22,6 +22,14 @@ namespace TSG.Tests
             return Gen(h).Arrays[Command].Skip(Skip).SelectMany(p => Enumerable.Range(0, p.Length / Size).Select(i => Size == 8 ? BitConverter.ToUInt64(p, i * 8) : BitConverter.ToUInt32(p, i * 4))).ToList();
         }
 
+        /// <summary>The upload progress shown from now on, in percent.</summary>
+        private static List<string> Progress(Harness h)
+        {
+            List<string> Shown = new List<string>();
+            h.Control<Label>("lblMessage").TextChanged += (s, e) => { if (h.Message.StartsWith("Uploading ")) Shown.Add(h.Message.Split(' ')[1]); };
+            return Shown;
+        }
+
         [Fact]
         public void Hopping_File_Is_Uploaded_And_Shown_And_A_Wrong_One_Is_Refused()
         {
@@ -55,6 +63,7 @@ namespace TSG.Tests
             Harness.Run(Harness.Generator, h =>
             {
                 h.Show_Function(6);
+                List<string> Shown = Progress(h);
                 h.Buttons("btnSencond_Function_Button_F6")[0].PerformClick();
                 List<ulong> Sent = Uploaded(h, 5, 4, 0);
                 Assert.Equal(64, Sent.Count);
@@ -70,6 +79,12 @@ namespace TSG.Tests
                 h.Buttons("btnSencond_Function_Button_F6")[1].PerformClick();
                 Assert.Equal("Open File: line 2 of Bad is wrong!", h.Message);
                 Assert.Equal(64, Uploaded(h, 5, 4, 0).Count);
+
+                // Progress ends at 100 % with six packets and with one.
+                File.WriteAllLines(Chosen, new[] { "1,2" });
+                h.Answer_Dialogs(Chosen);
+                h.Buttons("btnSencond_Function_Button_F6")[1].PerformClick();
+                Assert.Equal(new[] { "17", "33", "50", "67", "83", "100", "100" }, Shown);
             });
         }
 
@@ -115,6 +130,17 @@ namespace TSG.Tests
                 Assert.Equal(1000000000UL, Gen(h).Frequency);
                 Assert.Equal(10, Uploaded(h, 4, 8, 1).Count);
                 Assert.Equal(64, Uploaded(h, 5, 4, 0).Count);
+
+                // A loaded AM FM PM shows on its panel, so saving right after writes the same folder.
+                string Mode_File = Path.Combine(Demo, "Demo_mode.txt");
+                string[] Loaded = File.ReadAllLines(Mode_File).Select(l => l.StartsWith("AMDepth") ? "AMDepth,0.3" : l.StartsWith("PMDeviation") ? "PMDeviation,0.125" : l).ToArray();
+                File.WriteAllLines(Mode_File, Loaded);
+                h.Answer_Dialogs("");
+                h.Buttons("btnSencond_Function_Button_S2")[1].PerformClick();
+                Assert.Equal("AM Depth" + Environment.NewLine + "30 %", h.Buttons("btnSencond_Function_Button_F90")[0].Text);
+                h.Answer_Dialogs("", "");
+                h.Buttons("btnSencond_Function_Button_S2")[0].PerformClick();
+                Assert.Equal(Loaded, File.ReadAllLines(Mode_File));
             });
         }
 
@@ -175,13 +201,13 @@ namespace TSG.Tests
                 Assert.Equal(10, File.ReadAllLines(Path.Combine(Step, "A_hopping.txt")).Length);
                 Assert.Equal(64, File.ReadAllLines(Path.Combine(Step, "A_rawdata.txt")).Length);
 
-                // B has other IQ data, C the same as A: A and C share their start address, whatever
-                // the order of the folders.
+                // B has other IQ data, C the same as A: A and C share their start address. The steps
+                // go in name order, told apart by byte 39 of their mode.
                 string Sequence = Path.GetDirectoryName(Step);
-                foreach (string Name in new[] { "B", "C" })
+                foreach (string Name in new[] { "C", "B" })
                 {
                     Directory.CreateDirectory(Path.Combine(Sequence, Name));
-                    File.WriteAllText(Path.Combine(Sequence, Name, Name + "_mode.txt"), string.Join(",", Mode));
+                    File.WriteAllText(Path.Combine(Sequence, Name, Name + "_mode.txt"), string.Join(",", Mode.Take(39)) + "," + (int)Name[0] + "," + Mode[40]);
                 }
                 File.WriteAllLines(Path.Combine(Sequence, "B", "B_rawdata.txt"), new[] { "1,2", "3,4" });
                 File.Copy(Path.Combine(Step, "A_rawdata.txt"), Path.Combine(Sequence, "C", "C_rawdata.txt"));
@@ -191,8 +217,8 @@ namespace TSG.Tests
                 Assert.Equal(64 + 2, Uploaded(h, 5, 4, 0).Count);
                 List<byte[]> Offline = Gen(h).Arrays[7];
                 Assert.Equal(3, Offline[0][0]);
-                string Addresses = string.Join(" ", Offline.Skip(1).Select(p => BitConverter.ToUInt32(p, 41) + "+" + BitConverter.ToUInt32(p, 45)).OrderBy(a => a));
-                Assert.Contains(Addresses, new[] { "0+64 0+64 64+2", "0+2 2+64 2+64" });
+                Assert.Equal(new[] { Mode[39] + " 0+64", "66 64+2", "67 0+64" }, Offline.Skip(1).Select(p => p[39] + " " + BitConverter.ToUInt32(p, 41) + "+" + BitConverter.ToUInt32(p, 45)));
+                Assert.Equal("Uploading 100 %", h.Message);
 
                 File.WriteAllText(Path.Combine(Sequence, "B", "B_mode.txt"), "1,2,3");
                 Gen(h).Arrays.Clear();

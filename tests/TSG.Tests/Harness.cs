@@ -73,7 +73,7 @@ namespace TSG.Tests
         public void Plug(string Device_Lines)
         {
             File.WriteAllText(Devices, Device_Lines);
-            Call("Scan_Devices");
+            Call("Scan_Devices", false);
             Pump();
         }
 

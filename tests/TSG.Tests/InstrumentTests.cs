@@ -51,15 +51,24 @@ namespace TSG.Tests
         [Fact]
         public void Pulling_The_Generator_Resets_The_Panels_And_Saves_The_Last_Setting()
         {
-            Harness.Run(Harness.Generator, h =>
+            string Second = "TSG SG62800002\n";
+            foreach (string Left in new[] { "", Second })
             {
-                h.Plug("");
-                Assert.Empty(h.Control<ComboBox>("cboTSG_SN").Items);
-                Assert.False(h.Control<Panel>("pnlFunction").Enabled);
-                Assert.Equal("-", h.Get<Label[]>("lblDevice")[0].Text);
-                string Mode_File = Path.Combine(Data_Folder(h, "Setting"), "Preset", "LastUsedSetting", "LastUsedSetting_mode.txt");
-                Assert.Contains("StartFreq,1000000000", File.ReadAllLines(Mode_File));
-            });
+                Harness.Run(Harness.Generator + Left, h =>
+                {
+                    h.Buttons("btnSencond_Function_Button_F0")[1].PerformClick();
+                    h.Show_Function(1);
+                    Button[] F1 = h.Buttons("btnSencond_Function_Button_F1");
+                    h.Enter(F1[0], "3100", 2);
+                    h.Enter(F1[2], "5", 2);
+                    h.Enter(F1[3], "21", 0);
+                    h.Plug(Left);
+                    Assert.Equal(Left == "" ? 0 : 1, h.Control<ComboBox>("cboTSG_SN").Items.Count);
+                    Assert.Equal(Left == "", !h.Control<Panel>("pnlFunction").Enabled && h.Get<Label[]>("lblDevice")[0].Text == "-");
+                    string Mode_File = Path.Combine(Data_Folder(h, "Setting"), "Preset", "LastUsedSetting", "LastUsedSetting_mode.txt");
+                    Assert.Equal(new[] { "StartFreq,3100000000", "StepFreq,5000000", "Points,21" }, File.ReadAllLines(Mode_File).Skip(5).Take(3));
+                });
+            }
         }
 
         [Fact]
@@ -79,10 +88,11 @@ namespace TSG.Tests
         {
             Harness.Run(Harness.Generator, h =>
             {
+                Button[] F4 = h.Buttons("btnSencond_Function_Button_F4");
+                Assert.False(F4[2].Enabled || F4[3].Enabled);
                 File.WriteAllText(h.Devices, Harness.Generator + Harness.Attenuator);
                 h.Device<Attenuator>("ATT1000001").Stages = new byte[] { 10, 5, 3 };
                 h.Plug(Harness.Generator + Harness.Attenuator);
-                Button[] F4 = h.Buttons("btnSencond_Function_Button_F4");
                 Assert.Equal("ATT Value" + Environment.NewLine + "26 dB", F4[3].Text);
                 Assert.Equal(187, h.Get<int>("ATT_Max_Value"));
                 Assert.True(F4[2].Enabled);

@@ -47,6 +47,8 @@ namespace TSG.Tests
                 Assert.Equal(8, Gen(h).Config[0] & 8);
                 Assert.Equal(36UL, ((frmMain.Value)h.Buttons("btnSencond_Function_Button_F6").Last().Tag).Num);
                 Assert.Equal(0UL, ((frmMain.Value)h.Buttons("btnSencond_Function_Button_F4")[0].Tag).Num);
+                Assert.Equal("Amplitude" + Environment.NewLine + "0 dB", h.Buttons("btnSencond_Function_Button_F4")[0].Text);
+                Assert.Equal(new[] { false, true, false }, h.Buttons("btnSencond_Function_Button_F5").Take(3).Select(b => b.BackColor == System.Drawing.Color.LightGreen));
                 Assert.Equal(200, h.Get<int>("Amp_Max_Value"));
                 Low_Band.PerformClick();
                 Assert.Equal(0, Gen(h).Config[0] & 8);
@@ -63,7 +65,8 @@ namespace TSG.Tests
                 string Raw = Click_And_Choose(h, 2, Enumerable.Repeat(0xFFFF8000u, 40).ToList());
                 List<uint> DDS = h.Get<List<uint>>("DDSData");
                 Assert.Equal(Enumerable.Range(0, 40).Select(n => DDS[n % 36]), Uploaded(h));
-                Assert.Equal(Raw, h.Get<string>("IQRawData_Path"));
+                Assert.Equal(Raw.Replace('/', '\\'), h.Get<string>("IQRawData_Path"));
+                Assert.Equal(new[] { "Raw" }, h.Control<TeeChart.TChart>("tchIQChart").Header.Text);
             });
         }
 
@@ -77,7 +80,12 @@ namespace TSG.Tests
                 Assert.Equal(Message, Uploaded(h));
                 Assert.Equal(Message, h.Get<List<uint>>("iqLowBandRawData"));
                 Assert.Same(h.Get<List<uint>>("iqLowBandRawData"), typeof(frmMain).GetProperty("LowBandData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(h.Form));
-                Assert.Equal(Raw, h.Get<string>("IQRawData_Path"));
+                Assert.Equal(Raw.Replace('/', '\\'), h.Get<string>("IQRawData_Path"));
+
+                File.WriteAllLines(Path.Combine(Folder(h), "bad_raw.txt"), new[] { "1,2", "3,4", "5" });
+                h.Answer_Dialogs(Path.Combine(Folder(h), "bad_raw.txt"));
+                h.Buttons(F9_Name)[3].PerformClick();
+                Assert.EndsWith(": line 3 of bad_raw is wrong!", h.Message);
             });
         }
 
