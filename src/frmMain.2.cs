@@ -280,9 +280,9 @@ namespace TSG
 
         /// <summary>
         /// Reads 18 "name,value" lines in the fixed Mode_Name order, checks each value's range and
-        /// packs the device fields into _Mode. Any failure, including an empty path, rewrites the
-        /// file with Save_Preset_To_File and parses it again, and this repeats until a pass
-        /// succeeds.
+        /// packs the device fields into _Mode. An empty path returns false. Any other failure
+        /// rewrites the file with Save_Preset_To_File and parses it again, and this repeats until
+        /// a pass succeeds.
         /// </summary>
         private bool Read_Mode_File(string File_Path, ref List<byte> _Mode)
         {
@@ -531,7 +531,7 @@ namespace TSG
                     // Exactly 18 accepted lines are required for success.
                     if (i != 18) boolReturn = false;
                 }
-                else boolReturn = false;
+                else return false;
 
                 if (!boolReturn)
                 {
@@ -553,7 +553,7 @@ namespace TSG
         private string Return_FileName(string FilePathString)
         {
             if (FilePathString == "") return "";
-            else return FilePathString.Substring(FilePathString.LastIndexOf("\\") + 1, FilePathString.Substring(FilePathString.LastIndexOf("\\") + 1).Length - FilePathString.Substring(FilePathString.LastIndexOf(".")).Length);
+            else return Path.GetFileNameWithoutExtension(FilePathString.Substring(FilePathString.LastIndexOf("\\") + 1));
         }
         #endregion
 

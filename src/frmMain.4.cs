@@ -915,9 +915,7 @@ namespace TSG
             #region Save to Amplitude and Waveform Setting
 
             pathMode.WriteLine(Mode_Name[12] + "," + Preset_Para.Amplitude.Num); // Amplitude
-            // The -= changes Preset_Para itself, so each call writes and keeps a step count one
-            // lower than the previous call.
-            pathMode.WriteLine(Mode_Name[13] + "," + (Preset_Para.IQ_Step_Count.Num -=1)); // IQStepCount
+            pathMode.WriteLine(Mode_Name[13] + "," + Preset_Para.IQ_Step_Count.Num); // IQStepCount
             pathMode.WriteLine(Mode_Name[14] + "," + Preset_Para.Wave_Freq.Num); // WaveFreq
             pathMode.WriteLine(Mode_Name[15] + "," + Preset_Para.AM_Para); // AMDepth
             pathMode.WriteLine(Mode_Name[16] + "," + Preset_Para.FM_Para); // FMDeviation

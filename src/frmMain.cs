@@ -99,7 +99,7 @@ namespace TSG
                     string FileName = DateTime.Now.ToString("yyyyMMddhhmmss") + "_" + rd.Next(1000, 10000);
                     string FilePath = Default_Path + "\\Zenverix Tech\\TSG Signal Generator\\Hardcopy\\" + FileName + ".jpg";
                     ScreenCapture.ScreenCapture screenCapture = new ScreenCapture.ScreenCapture();
-                    screenCapture.CaptureWindowToFile(pnlCenter.Handle, FilePath, new System.Drawing.Imaging.ImageFormat(Guid.Empty));
+                    screenCapture.CaptureWindowToFile(pnlCenter.Handle, FilePath, System.Drawing.Imaging.ImageFormat.Jpeg);
                     Show_MessageBox("", MessageBoxType.ImageHasBeenSaved);
                 }
                 else if (((Button)sender).Text.Substring(0, 2) == "RF")
@@ -509,7 +509,7 @@ namespace TSG
 
                 Create_Cal_Directory(sn);
 
-                if (Serial_Number == TSGDongle[i].Serial_Number)
+                if (Serial_Number == sn)
                 {
                     Select_Index = i;
                     isSerialNumberFound = true;
@@ -558,7 +558,7 @@ namespace TSG
             for (int Index = 0; Index < TSADongle.Count; Index++)
             {
                 cboTSA_SN.Items.Add(TSADongle[Index].Serial_Number.Substring(0, 10));
-                if (Serial_Number == TSADongle[Index].Serial_Number)
+                if (Serial_Number == TSADongle[Index].Serial_Number.Substring(0, 10))
                 {
                     Select_Index = Index;
                 }
@@ -583,7 +583,7 @@ namespace TSG
             for (int Index = 0; Index < ATTDongle.Count; Index++)
             {
                 cboATT_SN.Items.Add(ATTDongle[Index].Serial_Number.Substring(0, 10));
-                if (Serial_Number == ATTDongle[Index].Serial_Number)
+                if (Serial_Number == ATTDongle[Index].Serial_Number.Substring(0, 10))
                 {
                     Select_Index = Index;
                 }
@@ -753,7 +753,7 @@ namespace TSG
             {
                 att1 = Convert.ToByte(att);
             }
-            else if (att <= (63 + 63))
+            else if (att <= (63 + 62))
             {
                 if (att % 2 == 1)
                     att1 = 63;

@@ -22,7 +22,7 @@ namespace ScreenCapture
                 }
                 using (FileStream Output = File.Create(filename))
                 {
-                    Image.Save(Output, format.Guid == Guid.Empty ? ImageFormat.Png : format);
+                    Image.Save(Output, format);
                 }
             }
         }

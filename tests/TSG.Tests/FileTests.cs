@@ -157,7 +157,9 @@ namespace TSG.Tests
                     object[] Args = { Mode_File, new List<byte>() };
                     Assert.True((bool)h.Call("Read_Mode_File", Args));
                     Assert.Contains("StartFreq,1000000000", File.ReadAllLines(Mode_File));
+                    Assert.Contains("IQStepCount,100", File.ReadAllLines(Mode_File));
                 }
+                Assert.False((bool)h.Call("Read_Mode_File", "", new List<byte>()));
             });
         }
 

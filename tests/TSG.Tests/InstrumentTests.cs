@@ -46,6 +46,15 @@ namespace TSG.Tests
                 Assert.Equal(4400000000UL, h.Get<ulong>("Frequency_Max_Value"));
                 Assert.Equal(1000000000UL, h.Device<Generator>("SG42800002").Frequency);
             });
+            // A serial longer than the ten characters listed: the selected unit stays, with its settings.
+            Harness.Run("TSG SG628000011\n", h =>
+            {
+                h.Show_Function(1);
+                h.Enter(h.Buttons("btnSencond_Function_Button_F1")[0], "3100", 2);
+                h.Plug("TSG SG42800002\nTSG SG628000011\n");
+                Assert.Equal("SG62800001", h.Control<ComboBox>("cboTSG_SN").Text);
+                Assert.Equal("Frequency" + Environment.NewLine + "3100 MHz", h.Buttons("btnSencond_Function_Button_F1")[0].Text);
+            });
         }
 
         [Fact]
